@@ -61,6 +61,41 @@ namespace VeldaLix
             }
         }
 
+        /// <summary>Reads the Void Barnacle's own attack animations, sounds, muzzle and effects off its
+        /// states, once. Whatever can't be read stays empty and is skipped.</summary>
+        private static void LookUp()
+        {
+            if (lookedUp) return;
+            lookedUp = true;
+            try
+            {
+                // Both states keep these in instance fields, so throwaway instances are filled by
+                // InitializeStateFields with the states' configured values and then read.
+                var charge = new EntityStates.VoidBarnacle.Weapon.ChargeFire();
+                EntityStateCatalog.InitializeStateFields(charge);
+                chargeLayer = charge.animationLayerName;
+                chargeState = charge.animationStateName;
+                chargeRate = charge.animationPlaybackRateName;
+                chargeSound = charge.windUpSoundString;
+                chargeVfx = charge.chargeVfxPrefab;
+                if (charge.crossfadeDuration > 0f) crossfade = charge.crossfadeDuration;
+
+                var fire = new EntityStates.VoidBarnacle.Weapon.Fire();
+                EntityStateCatalog.InitializeStateFields(fire);
+                fireLayer = fire.animationLayerName;
+                fireState = fire.animationStateName;
+                fireRate = fire.animationPlaybackRateName;
+                fireSound = fire.attackSoundString;
+                muzzleFlash = fire.muzzleflashEffectPrefab;
+                muzzle = fire.muzzleName;
+            }
+            catch (System.Exception e)
+            {
+                JailerPlugin.Log.LogWarning($"Couldn't read the Void Barnacle's attack: {e.Message}");
+            }
+            JailerPlugin.Log.LogDebug($"Void Barnacle attack: charge '{chargeLayer}/{chargeState}', fire '{fireLayer}/{fireState}', muzzle '{muzzle}'.");
+        }
+
         public override void FixedUpdate()
         {
             base.FixedUpdate();
