@@ -126,7 +126,7 @@ namespace Example
         public sealed class Options
         {
             public readonly List<Press> Presses = new List<Press>();
-            public float Seconds = 5f, Health = 100f, Distance = 20f;
+            public float Seconds = 5f, Health = 100f, Distance = 25f;
             public int Enemies = 3;
         }
 

@@ -68,11 +68,11 @@ internal static class JailerAttack {
     public static float TentacleExitDuration = 1f;
 
     /// <summary>
-    /// False for a missing body or one with no state machine named Charge; true only while that
-    /// machine's current state is a ChargeBroodOrb.
+    /// False for a missing body or one with no state machine named Weapon, where the Singularity's
+    /// charge runs; true only while that machine's current state is a ChargeBroodOrb.
     /// </summary>
     public static bool SingularityCharging(GameObject body) => body && EntityStateMachine
-        .FindByCustomName(body, "Charge") is { } stock
+        .FindByCustomName(body, "Weapon") is { } stock
         && stock.state is ChargeBroodOrb;
 
     /// <summary>Reads the Jailer's own animation and muzzle details off its state classes, so the timing

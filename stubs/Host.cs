@@ -35,6 +35,15 @@ namespace StandIn
         public static GameObject Ground { get; private set; }
 
         internal static bool BuildingAssets => assetScopes.Count > 0 && assetScopes.Peek();
+        /// <summary>Set while the host spawns what it logs in its own words (projectiles, bodies).</summary>
+        internal static bool Quiet;
+
+        internal static GameObject Spawn(GameObject prefab, Vector3 position, Quaternion rotation)
+        {
+            Quiet = true;
+            try { return Object.Instantiate(prefab, position, rotation); }
+            finally { Quiet = false; }
+        }
 
         internal static IDisposable AssetScope(bool building)
         {
@@ -49,6 +58,7 @@ namespace StandIn
             Colliders.Clear(); Bodies.Clear(); behaviours.Clear(); pendingStart.Clear(); doomed.Clear();
             events.Clear(); errors.Clear(); assetScopes.Clear();
             Time.time = 0f;
+            Quiet = false;
             UnityEngine.Random.InitState(seed);
             Game.Reset();
             Ground = new GameObject("Ground") { layer = LayerIndex.world.intVal };

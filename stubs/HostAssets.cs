@@ -43,7 +43,7 @@ namespace StandIn
         /// <summary>A plain body of the given team, health and place, for the host to set against the survivor.</summary>
         public static CharacterBody SpawnPlainBody(string name, TeamIndex team, float health, Vector3 position)
         {
-            var go = UnityEngine.Object.Instantiate(Load<GameObject>(PlainBody), position, Quaternion.LookRotation(-position.normalized + Vector3.forward * 0.001f));
+            var go = Host.Spawn(Load<GameObject>(PlainBody), position, Quaternion.LookRotation(-position.normalized + Vector3.forward * 0.001f));
             go.name = name;
             go.GetComponent<TeamComponent>().teamIndex = team;
             var body = go.GetComponent<CharacterBody>();
@@ -65,13 +65,13 @@ namespace StandIn
                 case "PlainEnemyBody": return Body(name, 100f, 0f, 1f, 1f, new[] { "Center" }, m => { });
                 case "VoidBarnacleAllyMaster": return BarnacleMaster();
                 case "VoidSurvivorMegaBlasterSmallProjectile":
-                    return Projectile(name, 0.5f, 70f, 3f, Paths.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterSmallGhost_prefab, Paths.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterExplosionSmall_prefab,
+                    return Projectile(name, 0.3f, 70f, 3f, Paths.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterSmallGhost_prefab, Paths.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterExplosionSmall_prefab,
                         typeof(ProjectileSteerTowardTarget), typeof(ProjectileSphereTargetFinder), typeof(ProjectileTargetComponent));
                 case "VoidSurvivorMegaBlasterBigProjectile":
-                    return Projectile(name, 0.8f, 60f, 8f, Paths.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterBigGhost_prefab, Paths.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterExplosion_prefab,
+                    return Projectile(name, 0.5f, 60f, 8f, Paths.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterBigGhost_prefab, Paths.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterExplosion_prefab,
                         typeof(ProjectileStickOnImpact), typeof(ProjectileFuse));
                 case "MegaCrabWhiteCannonProjectile":
-                    return Projectile(name, 0.5f, 50f, 4f, "host/MegaCrabWhiteCannonGhost", Paths.RoR2_DLC1_VoidMegaCrab.VoidMegacrabAntimatterExplosionSimple_prefab,
+                    return Projectile(name, 0.3f, 50f, 4f, "host/MegaCrabWhiteCannonGhost", Paths.RoR2_DLC1_VoidMegaCrab.VoidMegacrabAntimatterExplosionSimple_prefab,
                         typeof(ProjectileStickOnImpact), typeof(ProjectileFuse), typeof(AntiGravityForce));
                 case "VoidBarnacleBullet":
                     var bullet = Projectile(name, 0.3f, 40f, 0f, "host/VoidBarnacleBulletGhost", null, typeof(ProjectileSingleTargetImpact), typeof(AntiGravityForce));

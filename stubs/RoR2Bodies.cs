@@ -230,7 +230,7 @@ namespace RoR2
             if (!alive) return 0f;
             float amount = Mathf.Max(0f, Mathf.Min(fullHealth * fraction, fullHealth - health));
             health += amount;
-            if (amount > 0f) Host.Record("heal", Host.Clean(name), ("amount", amount), ("health", health));
+            Host.Record("heal", Host.Clean(name), ("fraction", fraction), ("amount", amount), ("health", health));
             return amount;
         }
 
@@ -303,12 +303,16 @@ namespace RoR2
         }
     }
 
+    /// <summary>A key: a key-press skill runs once per press, when the press is claimed by a successful execution.</summary>
     public struct ButtonState
     {
-        public bool down;
-        private bool wasDown;
-        public bool justPressed => down && !wasDown;
-        public void PushState(bool newState) { wasDown = down; down = newState; }
+        public bool down, hasPressBeenClaimed;
+
+        public void PushState(bool newState)
+        {
+            if (!newState) hasPressBeenClaimed = false;
+            down = newState;
+        }
     }
 
     public class InputBankTest : MonoBehaviour
@@ -336,7 +340,7 @@ namespace RoR2
 
         public CharacterBody SpawnBody(Vector3 position, Quaternion rotation)
         {
-            body = Instantiate(bodyPrefab, position, rotation).GetComponent<CharacterBody>();
+            body = Host.Spawn(bodyPrefab, position, rotation).GetComponent<CharacterBody>();
             body.master = this;
             var team = body.teamComponent;
             if (team) team.teamIndex = teamIndex;
@@ -367,7 +371,7 @@ namespace RoR2
 
         public CharacterMaster Perform()
         {
-            var master = Object.Instantiate(masterPrefab, position, rotation).GetComponent<CharacterMaster>();
+            var master = Host.Spawn(masterPrefab, position, rotation).GetComponent<CharacterMaster>();
             var summoner = summonerBodyObject ? summonerBodyObject.GetComponent<TeamComponent>() : null;
             master.teamIndex = teamIndexOverride ?? (summoner ? summoner.teamIndex : master.teamIndex);
             if (inventoryToCopy && master.inventory) master.inventory.CopyItemsFrom(inventoryToCopy, inventoryItemCopyFilter);

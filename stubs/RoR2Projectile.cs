@@ -138,7 +138,7 @@ namespace RoR2.Projectile
         public void FireProjectile(FireProjectileInfo fireProjectileInfo)
         {
             var info = fireProjectileInfo;
-            var go = Instantiate(info.projectilePrefab, info.position, info.rotation);
+            var go = Host.Spawn(info.projectilePrefab, info.position, info.rotation);
             var controller = go.GetComponent<ProjectileController>();
             if (controller) { controller.owner = info.owner; controller.procChainMask = info.procChainMask; }
             var team = go.GetComponent<TeamFilter>();

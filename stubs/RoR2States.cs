@@ -109,7 +109,7 @@ namespace EntityStates
         public GenericSkill activatorSkillSlot { get; set; }
     }
 
-    /// <summary>The body's main state: presses each skill whose key is down (just pressed, for key-press skills).</summary>
+    /// <summary>The body's main state: runs each skill whose key is down (a key-press skill once per press).</summary>
     public class GenericCharacterMain : BaseState
     {
         public override void FixedUpdate()
@@ -118,15 +118,16 @@ namespace EntityStates
             var skills = skillLocator;
             var input = inputBank;
             if (!skills || !input) return;
-            Press(skills.primary, input.skill1);
-            Press(skills.secondary, input.skill2);
-            Press(skills.utility, input.skill3);
-            Press(skills.special, input.skill4);
+            Press(skills.primary, ref input.skill1);
+            Press(skills.secondary, ref input.skill2);
+            Press(skills.utility, ref input.skill3);
+            Press(skills.special, ref input.skill4);
         }
 
-        private static void Press(GenericSkill skill, ButtonState button)
+        private static void Press(GenericSkill skill, ref ButtonState button)
         {
-            if (skill && skill.skillDef && (skill.skillDef.mustKeyPress ? button.justPressed : button.down)) skill.ExecuteIfReady();
+            if (skill && skill.skillDef && button.down && (!skill.skillDef.mustKeyPress || !button.hasPressBeenClaimed) && skill.ExecuteIfReady())
+                button.hasPressBeenClaimed = true;
         }
     }
 

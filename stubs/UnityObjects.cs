@@ -43,6 +43,7 @@ namespace UnityEngine
         {
             var source = original as GameObject ?? throw new NotSupportedException("The stand-in instantiates GameObjects only.");
             var copy = Cloner.Clone(source, source.name + "(Clone)", false, parent, position, rotation);
+            if (!Host.Quiet) Host.Record("spawn", source.name, ("at", copy.transform.position), ("scale", copy.transform.lossyScale.x), ("parent", parent ? Host.Clean(parent.name) : "-"));
             return copy as T;
         }
 
