@@ -57,10 +57,9 @@ namespace VeldaLix
                 previous.Collapse();
             current[owner] = this;
 
-            // The first hatch comes after the arming delay plus one random interval. Later hatches
-            // use only the random interval.
-            hatchTimer = JailerPlugin.GardenDelay.Value +
-                         Random.Range(JailerPlugin.GardenHatchMin.Value, JailerPlugin.GardenHatchMax.Value);
+            // The countdown only runs once the arming delay is over, so the first hatch comes after
+            // the delay plus one random interval. Later hatches use only the random interval.
+            hatchTimer = Random.Range(JailerPlugin.GardenHatchMin.Value, JailerPlugin.GardenHatchMax.Value);
         }
 
         private void FixedUpdate()

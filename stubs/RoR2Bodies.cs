@@ -211,7 +211,7 @@ namespace RoR2
             float absorbed = Mathf.Min(barrier, amount);
             barrier -= absorbed;
             health = Mathf.Max(0f, health - (amount - absorbed));
-            Host.Record("damage", Host.Clean(name), ("amount", amount), ("by", Who(damageInfo.attacker)), ("via", Who(damageInfo.inflictor)), ("health", health));
+            Host.Record("damage", Host.Clean(name), ("amount", amount), ("by", Who(damageInfo.attacker)), ("via", Who(damageInfo.inflictor)), ("health", health), ("type", damageInfo.damageType));
             if (!alive) Die(damageInfo, amount);
         }
 
