@@ -43,7 +43,7 @@ namespace StandIn
         /// <summary>A plain body of the given team, health and place, for the host to set against the survivor.</summary>
         public static CharacterBody SpawnPlainBody(string name, TeamIndex team, float health, Vector3 position)
         {
-            var go = Host.Spawn(Load<GameObject>(PlainBody), position, Quaternion.LookRotation(-position.normalized + Vector3.forward * 0.001f));
+            var go = Host.Spawn(Load<GameObject>(PlainBody), position, Quaternion.LookRotation(new Vector3(-position.x, 0f, -position.z)));
             go.name = name;
             go.GetComponent<TeamComponent>().teamIndex = team;
             var body = go.GetComponent<CharacterBody>();
@@ -62,7 +62,7 @@ namespace StandIn
             {
                 case "VoidJailerBody": return JailerBody();
                 case "VoidBarnacleBody": return BarnacleBody();
-                case "PlainEnemyBody": return Body(name, 100f, 0f, 1f, 1f, new[] { "Center" }, m => { });
+                case "PlainEnemyBody": return Body(name, 100f, 0f, 1f, 1f, new[] { "Center" });
                 case "VoidBarnacleAllyMaster": return BarnacleMaster();
                 case "VoidSurvivorMegaBlasterSmallProjectile":
                     return Projectile(name, 0.3f, 70f, 3f, Paths.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterSmallGhost_prefab, Paths.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterExplosionSmall_prefab,
@@ -74,10 +74,7 @@ namespace StandIn
                     return Projectile(name, 0.3f, 50f, 4f, "host/MegaCrabWhiteCannonGhost", Paths.RoR2_DLC1_VoidMegaCrab.VoidMegacrabAntimatterExplosionSimple_prefab,
                         typeof(ProjectileStickOnImpact), typeof(ProjectileFuse), typeof(AntiGravityForce));
                 case "VoidBarnacleBullet":
-                    var bullet = Projectile(name, 0.3f, 40f, 0f, "host/VoidBarnacleBulletGhost", null, typeof(ProjectileSingleTargetImpact), typeof(AntiGravityForce));
-                    UnityEngine.Object.DestroyImmediate(bullet.GetComponent<ProjectileImpactExplosion>());
-                    bullet.AddComponent<ProjectileImpactExplosion>().blastRadius = 0f;
-                    return bullet;
+                    return Projectile(name, 0.3f, 40f, 0f, "host/VoidBarnacleBulletGhost", null, typeof(ProjectileSingleTargetImpact), typeof(AntiGravityForce));
                 case "VoidCamp": return Camp();
             }
             if (name.EndsWith("Ghost")) return Visual(name, typeof(ProjectileGhostController));
@@ -94,7 +91,7 @@ namespace StandIn
             return child;
         }
 
-        private static GameObject Body(string name, float health, float regen, float radius, float coreHeight, string[] children, Action<GameObject> model)
+        private static GameObject Body(string name, float health, float regen, float radius, float coreHeight, string[] children)
         {
             var go = new GameObject(name);
             var body = go.AddComponent<CharacterBody>();
@@ -122,7 +119,6 @@ namespace StandIn
                 pairs.Add(new ChildLocator.NameTransformPair { name = child, transform = Child(mdl, child, ChildPlace(child, coreHeight)).transform });
             locator.transformPairs = pairs.ToArray();
             go.AddComponent<ModelLocator>().modelTransform = mdl.transform;
-            model(mdl);
 
             var hurt = Child(go, "HurtBox", new Vector3(0f, coreHeight, 0f));
             hurt.layer = LayerIndex.entityPrecise.intVal;
@@ -158,7 +154,7 @@ namespace StandIn
 
         private static GameObject JailerBody()
         {
-            var go = Body("VoidJailerBody", 700f, 0f, 1.5f, 2.5f, new[] { "ClawMuzzle", "TentacleMuzzle", "RightArm", "LeftArm", "Head", "Center" }, m => { });
+            var go = Body("VoidJailerBody", 700f, 0f, 1.5f, 2.5f, new[] { "ClawMuzzle", "TentacleMuzzle", "RightArm", "LeftArm", "Head", "Center" });
             var body = go.GetComponent<CharacterBody>();
             body.baseArmor = 20f;
             body.baseMoveSpeed = 6f;
@@ -177,7 +173,7 @@ namespace StandIn
 
         private static GameObject BarnacleBody()
         {
-            var go = Body("VoidBarnacleBody", 160f, 2f, 1f, 0.8f, new[] { "MuzzleMouth" }, m => { });
+            var go = Body("VoidBarnacleBody", 160f, 2f, 1f, 0.8f, new[] { "MuzzleMouth" });
             var skill = go.AddComponent<GenericSkill>();
             skill._skillFamily = Load<SkillFamily>(Paths.RoR2_DLC1_VoidBarnacle.VoidBarnaclePrimaryFamily_asset);
             go.AddComponent<SkillLocator>().primary = skill;
