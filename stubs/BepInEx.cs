@@ -53,15 +53,7 @@ namespace BepInEx.Configuration
 {
     public class ConfigEntry<T>
     {
-        internal ConfigEntry(string section, string key, T defaultValue, string description)
-        {
-            Section = section; Key = key; DefaultValue = defaultValue; Description = description; Value = defaultValue;
-        }
-
-        public string Section { get; }
-        public string Key { get; }
-        public T DefaultValue { get; }
-        public string Description { get; }
+        internal ConfigEntry(T defaultValue) { Value = defaultValue; }
         public T Value { get; internal set; }
     }
 
@@ -88,7 +80,7 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
-            var entry = new ConfigEntry<T>(section, key, defaultValue, description);
+            var entry = new ConfigEntry<T>(defaultValue);
             bool known = stored.TryGetValue((section, key), out var text);
             if (known)
             {
@@ -143,7 +135,6 @@ namespace BepInEx.Logging
         public string SourceName { get; }
 
         public void LogDebug(object data) => Write("Debug  ", data);
-        public void LogInfo(object data) => Write("Info   ", data);
         public void LogWarning(object data) { Write("Warning", data); StandIn.Host.LogError("warning: " + data); }
         public void LogError(object data) { Write("Error  ", data); StandIn.Host.LogError("error: " + data); }
 

@@ -195,8 +195,7 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, name = texture.name };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { name = texture.name };
     }
 }
 
@@ -210,13 +209,10 @@ namespace UnityEngine.Networking
 
     public class NetworkWriter
     {
-        internal readonly MemoryStream stream = new MemoryStream();
-        private readonly BinaryWriter writer;
-        public NetworkWriter() { writer = new BinaryWriter(stream); }
+        private readonly BinaryWriter writer = new BinaryWriter(new MemoryStream());
         public void Write(float value) => writer.Write(value);
         public void Write(bool value) => writer.Write(value);
         public void Write(Vector3 value) { writer.Write(value.x); writer.Write(value.y); writer.Write(value.z); }
-        public byte[] ToArray() { writer.Flush(); return stream.ToArray(); }
     }
 
     public class NetworkReader

@@ -274,10 +274,7 @@ namespace UnityEngine
         }
 
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
@@ -300,7 +297,6 @@ namespace UnityEngine
             newParent?.children.Add(this);
         }
 
-        public Transform Find(string childName) => children.FirstOrDefault(c => c.name == childName);
     }
 
     /// <summary>Instantiate's deep copy: the hierarchy with each component's serialized (public) fields,
