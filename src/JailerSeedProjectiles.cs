@@ -168,12 +168,12 @@ namespace VeldaLix
 
         /// <summary>
         /// The entry is removed only if it still points to this garden, so a newer garden that
-        /// replaced it keeps its place.
+        /// replaced it keeps its place. An owner body destroyed first still has its entry removed.
         /// </summary>
         private void OnDestroy()
         {
             VoidGarden g;
-            if (owner && current.TryGetValue(owner, out g) && g == this) current.Remove(owner);
+            if (owner is not null && current.TryGetValue(owner, out g) && g == this) current.Remove(owner);
         }
     }
 

@@ -91,9 +91,9 @@ namespace VeldaLix
             // With 20 armor, 200 damage becomes 200 × 100 / 120 ≈ 167. Negative armor of −20
             // multiplies instead by 2 − 100 / 120 ≈ 1.17.
             damage *= armor >= 0f ? 100f / (100f + armor) : 2f - 100f / (100f - armor);
-            // The hit counts as killing when the adjusted damage reaches combinedHealth plus
-            // barrier.
-            return damage >= victim.combinedHealth + victim.barrier;
+            // The hit counts as killing when the adjusted damage reaches combinedHealth, which
+            // already holds the barrier.
+            return damage >= victim.combinedHealth;
         }
     }
 }

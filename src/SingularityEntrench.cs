@@ -183,12 +183,12 @@ namespace VeldaLix
             JailerHive.Pulse(JailerSkillsExtra.BlastEffect, position, radius);
             if (onWorld && JailerSkillsExtra.Splatter)
             {
-                // Projects world forward onto the surface plane to get a tangent, so the splatter
-                // lies flat on floors and walls alike.
+                // Projects world forward onto the surface plane to get a tangent, or world up on a
+                // wall facing forward or back, so the splatter lies flat on floors and walls alike.
                 EffectManager.SpawnEffect(JailerSkillsExtra.Splatter, new EffectData
                 {
                     origin = position,
-                    rotation = Quaternion.LookRotation(Vector3.ProjectOnPlane(Vector3.forward, normal).normalized, normal),
+                    rotation = Quaternion.LookRotation(Vector3.ProjectOnPlane(Mathf.Abs(normal.z) > 0.9f ? Vector3.up : Vector3.forward, normal).normalized, normal),
                     scale = JailerPlugin.SpecialSplatterSize.Value * 3f,
                 }, true);
             }

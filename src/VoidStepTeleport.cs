@@ -170,13 +170,14 @@ namespace VeldaLix
             SpawnFlash(target + Vector3.up * 1.5f);
             Shake(target, 1f);
 
+            // The enemies at the arrival count toward the refund too, counted before the arrival
+            // blast like those at the departure, so the ones it kills are not missed.
+            if (isAuthority) enemiesHit += CountEnemies(target);
+
             // The arrival blast.
             Blast(target, true);
             // The streak is kept for 0.3 seconds before being destroyed.
             if (streak) Object.Destroy(streak, 0.3f);
-
-            // The enemies at the arrival count toward the refund too.
-            if (isAuthority) enemiesHit += CountEnemies(target);
         }
 
         public override void OnExit()
