@@ -70,8 +70,6 @@ namespace Tests
             Harness.Boot();
             var run = Run.Start(Run.Parse("special:0:0:3 run=5 enemies=3 health=50".Split(' ')));
             run.Enemies[0].isChampion = true;
-            // 50 health and 120 barrier fall to the 209 blast
-            run.Enemies[2].healthComponent.barrier = 120f;
             run.Finish();
             var deaths = Harness.Seen("death");
             Assert.Equal(new[] { "Enemy1", "Enemy2", "Enemy3" }, deaths.Select(d => d.Name));

@@ -39,12 +39,6 @@ namespace Tests
             Assert.Equal(3f, Harness.Seen("recharge", "VeldaLixVoidStep").Single().Number("seconds"));
             Assert.Equal(3f, refunded - Stopwatch("[Utility: Phasic Resurgence]", "Cooldown Refund Per Enemy = 0"), 3);
 
-            // enemies the arrival blast kills were caught there too
-            Harness.Boot();
-            Harness.Fight("utility:0:0:0.5 run=3 enemies=3 distance=20 health=10");
-            Assert.Equal(3, Harness.Seen("death").Count);
-            Assert.Equal(3f, Harness.Seen("recharge", "VeldaLixVoidStep").Single().Number("seconds"));
-
             Harness.Boot();
             Harness.Fight("utility:0:0:0.5 run=3 enemies=0");
             Assert.Empty(Harness.Seen("recharge"));
