@@ -33,9 +33,10 @@ namespace VeldaLix
             // a random facing along the surface
             var forward = Vector3.ProjectOnPlane(Random.onUnitSphere, normal);
             // A random direction nearly parallel to the normal projects to almost nothing, so
-            // world forward projected onto the surface is used instead.
+            // world forward projected onto the surface is used instead (world up on a wall facing
+            // forward or back).
             if (forward.sqrMagnitude < 0.01f)
-                forward = Vector3.ProjectOnPlane(Vector3.forward, normal);
+                forward = Vector3.ProjectOnPlane(Mathf.Abs(normal.z) > 0.9f ? Vector3.up : Vector3.forward, normal);
             var rotation = Quaternion.LookRotation(forward.normalized, normal);
 
             if (JailerSkillsExtra.Splatter && splatterSize > 0f)

@@ -481,9 +481,9 @@ namespace VeldaLix
             if (!NetworkServer.active || !owner || !owner.master || !BigBarnacleMaster) return;
             Vector3 tangent = Vector3.ProjectOnPlane(UnityEngine.Random.onUnitSphere, normal);
             // A random direction almost parallel to the normal projects to nearly zero, so world
-            // forward is used instead. For example, a normal of up and a random direction of up
-            // gives a zero tangent.
-            if (tangent.sqrMagnitude < 0.01f) tangent = Vector3.ProjectOnPlane(Vector3.forward, normal);
+            // forward is used instead, or world up on a wall facing forward or back. For example, a
+            // normal of up and a random direction of up gives a zero tangent.
+            if (tangent.sqrMagnitude < 0.01f) tangent = Vector3.ProjectOnPlane(Mathf.Abs(normal.z) > 0.9f ? Vector3.up : Vector3.forward, normal);
             var rot = Quaternion.LookRotation(tangent.normalized, normal);
             JailerHive.Pulse(JailerSkillsExtra.ArrivalEffect, point, 10f);
             if (JailerSkillsExtra.Splatter) EffectManager.SpawnEffect(JailerSkillsExtra.Splatter, new() { origin = point, rotation = rot, scale = JailerPlugin.SpecialSplatterSize.Value * 2 }, true);
