@@ -36,7 +36,7 @@ namespace VeldaLix
             // world forward projected onto the surface is used instead (world up on a wall facing
             // forward or back).
             if (forward.sqrMagnitude < 0.01f)
-                forward = Vector3.ProjectOnPlane(Mathf.Abs(normal.z) > 0.9f ? Vector3.up : Vector3.forward, normal);
+                forward = JailerHive.SurfaceHeading(normal);
             var rotation = Quaternion.LookRotation(forward.normalized, normal);
 
             if (JailerSkillsExtra.Splatter && splatterSize > 0f)

@@ -76,14 +76,14 @@ namespace VeldaLix
             }
 
             // Projecting world forward onto the surface gives the splatter a heading that lies in
-            // the surface, with its up along the surface normal; on a wall facing forward or back,
-            // where forward has no part in the surface, world up is projected instead.
+            // the surface, with its up along the surface normal; world up is projected instead on
+            // a wall facing forward or back.
             if (JailerSkillsExtra.Splatter && splatterSize > 0f)
                 EffectManager.SpawnEffect(JailerSkillsExtra.Splatter, new EffectData
                 {
                     origin = floor,
                     // laid flat on the surface it landed on
-                    rotation = Quaternion.LookRotation(Vector3.ProjectOnPlane(Mathf.Abs(up.z) > 0.9f ? Vector3.up : Vector3.forward, up).normalized, up),
+                    rotation = Quaternion.LookRotation(JailerHive.SurfaceHeading(up).normalized, up),
                     scale = splatterSize,
                 }, true);
 

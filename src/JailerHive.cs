@@ -272,6 +272,13 @@ namespace VeldaLix {
             direction.y = Mathf.Clamp(direction.y, -0.3f, 1f);
             return direction.normalized;
         }
+
+        /// <summary>
+        /// A heading that lies in a surface: world forward projected onto it, or world up on a
+        /// wall facing forward or back, where forward has no part in the surface.
+        /// </summary>
+        public static Vector3 SurfaceHeading(Vector3 normal) =>
+            Vector3.ProjectOnPlane(Mathf.Abs(normal.z) > 0.9f ? Vector3.up : Vector3.forward, normal);
     }
 
     // Steers a straight-flying projectile toward the nearest living enemy inside range, at a capped turn rate.

@@ -483,7 +483,7 @@ namespace VeldaLix
             // A random direction almost parallel to the normal projects to nearly zero, so world
             // forward is used instead, or world up on a wall facing forward or back. For example, a
             // normal of up and a random direction of up gives a zero tangent.
-            if (tangent.sqrMagnitude < 0.01f) tangent = Vector3.ProjectOnPlane(Mathf.Abs(normal.z) > 0.9f ? Vector3.up : Vector3.forward, normal);
+            if (tangent.sqrMagnitude < 0.01f) tangent = JailerHive.SurfaceHeading(normal);
             var rot = Quaternion.LookRotation(tangent.normalized, normal);
             JailerHive.Pulse(JailerSkillsExtra.ArrivalEffect, point, 10f);
             if (JailerSkillsExtra.Splatter) EffectManager.SpawnEffect(JailerSkillsExtra.Splatter, new() { origin = point, rotation = rot, scale = JailerPlugin.SpecialSplatterSize.Value * 2 }, true);

@@ -188,7 +188,7 @@ namespace VeldaLix
                 EffectManager.SpawnEffect(JailerSkillsExtra.Splatter, new EffectData
                 {
                     origin = position,
-                    rotation = Quaternion.LookRotation(Vector3.ProjectOnPlane(Mathf.Abs(normal.z) > 0.9f ? Vector3.up : Vector3.forward, normal).normalized, normal),
+                    rotation = Quaternion.LookRotation(JailerHive.SurfaceHeading(normal).normalized, normal),
                     scale = JailerPlugin.SpecialSplatterSize.Value * 3f,
                 }, true);
             }
