@@ -48,12 +48,12 @@ namespace VeldaLix
                 PlayCrossfade(chargeLayer, chargeState, chargeRate, chargeTime, Mathf.Max(crossfade, 0.25f));
             if (!string.IsNullOrEmpty(chargeSound)) Util.PlaySound(chargeSound, gameObject);
 
-            Transform m = !string.IsNullOrEmpty(muzzle) ? FindModelChild(muzzle) : null;
-            if (m && chargeVfx)
+            Transform muzzleTransform = !string.IsNullOrEmpty(muzzle) ? FindModelChild(muzzle) : null;
+            if (muzzleTransform && chargeVfx)
             {
                 // The effect is parented to the muzzle so it follows the animation. It is scaled
                 // by both the barnacle size and the held-shot multiplier.
-                heldShot = Object.Instantiate(chargeVfx, m.position, m.rotation, m);
+                heldShot = Object.Instantiate(chargeVfx, muzzleTransform.position, muzzleTransform.rotation, muzzleTransform);
                 heldShot.transform.localScale *= JailerPlugin.BigBarnacleSize.Value * JailerPlugin.BigBarnacleHeldShotSize.Value;
                 ScaleParticleSystemDuration dur = heldShot.GetComponent<ScaleParticleSystemDuration>();
                 // The charge particles are stretched to last the same time as the charge.
@@ -123,10 +123,10 @@ namespace VeldaLix
             if (!string.IsNullOrEmpty(DevastatorSounds.Fire))
                 Util.PlaySound(DevastatorSounds.Fire, gameObject);
 
-            Transform m = !string.IsNullOrEmpty(muzzle) ? FindModelChild(muzzle) : null;
-            if (muzzleFlash && m)
+            Transform muzzleTransform = !string.IsNullOrEmpty(muzzle) ? FindModelChild(muzzle) : null;
+            if (muzzleFlash && muzzleTransform)
                 EffectManager.SpawnEffect(muzzleFlash,
-                    new EffectData { origin = m.position, rotation = m.rotation, scale = 2f * JailerPlugin.BigBarnacleSize.Value },
+                    new EffectData { origin = muzzleTransform.position, rotation = muzzleTransform.rotation, scale = 2f * JailerPlugin.BigBarnacleSize.Value },
                     transmit: false);
 
             // Everything up to here is cosmetic. Only the authority spawns the projectile, and
@@ -135,7 +135,7 @@ namespace VeldaLix
 
             Ray aim = GetAimRay();
             // With no muzzle the shot starts 1.5 units along the aim ray.
-            Vector3 from = m ? m.position : aim.origin + aim.direction * 1.5f;
+            Vector3 from = muzzleTransform ? muzzleTransform.position : aim.origin + aim.direction * 1.5f;
 
             // Lob at whatever the AI is hunting, with the speed solved for the distance;
             // without a target, fall back to the arc along the aim.

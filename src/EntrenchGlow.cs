@@ -54,10 +54,10 @@ namespace VeldaLix
 
             // This is distance per frame, not per second, so the thresholds below depend on frame
             // rate.
-            float speed = (transform.position - lastPosition).magnitude;
+            float frameDistance = (transform.position - lastPosition).magnitude;
             lastPosition = transform.position;
 
-            if (speed > 0.05f)
+            if (frameDistance > 0.05f)
             {
                 moved = true;
             }
@@ -70,7 +70,7 @@ namespace VeldaLix
 
             // Movement between 0.01 and 0.05 per frame resets the still timer without counting as
             // fresh movement.
-            stillFor = speed < 0.01f ? stillFor + Time.deltaTime : 0f;
+            stillFor = frameDistance < 0.01f ? stillFor + Time.deltaTime : 0f;
 
             // Wait a moment before the build-up: a Singularity that hangs in the air for a frame
             // as it is lobbed, or slows to a stop an inch short of the point, should not flicker.

@@ -76,11 +76,11 @@ namespace VeldaLix
                 : JailerSeeds.GardenShot;
 
             // Arc it rather than firing flat, so it drops onto the ground around the aim point.
-            Vector3 launchDir, aimPoint;
-            // ArcFromMuzzle returns the launch direction and fills in aimPoint, which is then used
+            Vector3 launchDir, muzzlePoint;
+            // ArcFromMuzzle returns the launch direction and fills in muzzlePoint, which is then used
             // as the projectile's spawn position.
             launchDir = JailerAim.ArcFromMuzzle(this, Muzzle, JailerPlugin.SecondarySpeed.Value,
-                                                JailerPlugin.SecondaryGravity.Value, out aimPoint);
+                                                JailerPlugin.SecondaryGravity.Value, out muzzlePoint);
 
             DamageTypeCombo dmg = DamageType.Generic;
             dmg.damageSource = DamageSource.Special;
@@ -90,7 +90,7 @@ namespace VeldaLix
             ProjectileManager.instance.FireProjectile(new FireProjectileInfo
             {
                 projectilePrefab = proj,
-                position = aimPoint,
+                position = muzzlePoint,
                 rotation = Util.QuaternionSafeLookRotation(launchDir),
                 owner = gameObject,
                 damage = damageStat * JailerPlugin.SeedShotDamage.Value / 100f,

@@ -317,11 +317,11 @@ namespace VeldaLix
         public void Swallow()
         {
             // the flare grows as the seed nears hatching
-            float starve = 1f - Mathf.Clamp01(remaining / Mathf.Max(1f, JailerPlugin.BroodSeedHatchTime.Value));
-            // For example, with a hatch time of 20 and 5 seconds remaining, starve is 0.75, giving
+            float ripeness = 1f - Mathf.Clamp01(remaining / Mathf.Max(1f, JailerPlugin.BroodSeedHatchTime.Value));
+            // For example, with a hatch time of 20 and 5 seconds remaining, ripeness is 0.75, giving
             // a flare scale of 6.5. Max(1, …) prevents dividing by zero, and a negative remaining
             // value clamps to the full scale of 8.
-            JailerHive.Pulse(JailerSkillsExtra.ReadyFlare, transform.position, Mathf.Lerp(2f, 8f, starve));
+            JailerHive.Pulse(JailerSkillsExtra.ReadyFlare, transform.position, Mathf.Lerp(2f, 8f, ripeness));
         }
 
         private void FixedUpdate()

@@ -224,11 +224,11 @@ namespace VeldaLix
                     {
                         // Same order as above: sibling components are fetched first and destroyed
                         // after the renderer.
-                        var mf0 = r.GetComponent<MeshFilter>();
-                        var ps0 = r.GetComponent<ParticleSystem>();
+                        var meshFilter = r.GetComponent<MeshFilter>();
+                        var particleSystem = r.GetComponent<ParticleSystem>();
                         UnityEngine.Object.DestroyImmediate(r);
-                        if (mf0) UnityEngine.Object.DestroyImmediate(mf0);
-                        if (ps0) UnityEngine.Object.DestroyImmediate(ps0);
+                        if (meshFilter) UnityEngine.Object.DestroyImmediate(meshFilter);
+                        if (particleSystem) UnityEngine.Object.DestroyImmediate(particleSystem);
                     }
                 }
                 // The particle-only path returns early, so bubble stays null and the renderer
@@ -322,9 +322,9 @@ namespace VeldaLix
             var glow = Load<GameObject>(GameAssetPathsBetter.RoR2_DLC1_VoidSurvivor.VoidSurvivorReadyMegaBlaster_prefab);
             if (glow)
             {
-                var bottom = PrefabAPI.InstantiateClone(glow, name + "Glow", false);
-                StripToVisuals(bottom);
-                foreach (var ps in bottom.GetComponentsInChildren<ParticleSystem>(true))
+                var loopingGlow = PrefabAPI.InstantiateClone(glow, name + "Glow", false);
+                StripToVisuals(loopingGlow);
+                foreach (var ps in loopingGlow.GetComponentsInChildren<ParticleSystem>(true))
                 {
                     var main = ps.main;
                     main.loop = true;
@@ -334,11 +334,11 @@ namespace VeldaLix
                     main.scalingMode = ParticleSystemScalingMode.Hierarchy;
                     main.playOnAwake = true;
                 }
-                bottom.transform.SetParent(orb.transform, false);
-                bottom.transform.localPosition = Vector3.zero;
+                loopingGlow.transform.SetParent(orb.transform, false);
+                loopingGlow.transform.localPosition = Vector3.zero;
                 // This uses the same division by the orb's scale as the aura, so BroodGlowSize is
                 // effectively the glow's world scale.
-                bottom.transform.localScale = Vector3.one * JailerPlugin.BroodGlowSize.Value / Mathf.Max(0.1f, orb.transform.localScale.x);
+                loopingGlow.transform.localScale = Vector3.one * JailerPlugin.BroodGlowSize.Value / Mathf.Max(0.1f, orb.transform.localScale.x);
             }
             ContentAddition.AddProjectile(orb);
             return orb;
@@ -425,10 +425,10 @@ namespace VeldaLix
                 if (esm.customName == "Body") esm.initialStateType = new(typeof(EntityStates.VoidBarnacle.NoCastSpawn));
             var modelLocator = BigBarnacleBody.GetComponent<ModelLocator>();
             if (modelLocator && modelLocator.modelTransform) modelLocator.modelTransform.localScale *= JailerPlugin.BigBarnacleSize.Value;
-            var brCharacter = BigBarnacleBody.GetComponent<CharacterBody>();
-            brCharacter.baseNameToken = "VELDALIX_GREATER_BARNACLE_NAME";
-            brCharacter.baseRegen = 0f;
-            brCharacter.levelRegen = 0f;
+            var characterBody = BigBarnacleBody.GetComponent<CharacterBody>();
+            characterBody.baseNameToken = "VELDALIX_GREATER_BARNACLE_NAME";
+            characterBody.baseRegen = 0f;
+            characterBody.levelRegen = 0f;
             ContentAddition.AddEntityState<BarnacleArtillery>(out _);
             // If the family is missing or has no variants, primarySrc is null and the Weapon state
             // machine name is used instead.
@@ -450,10 +450,10 @@ namespace VeldaLix
             primary.isCombatSkill = true;
             ContentAddition.AddSkillDef(primary);
             var primaryFamily = JailerSkills.MakeFamily("VeldaLixBroodBarnaclePrimaryFamily", primary);
-            var bSkills = BigBarnacleBody.GetComponent<SkillLocator>();
+            var skillLocator = BigBarnacleBody.GetComponent<SkillLocator>();
             // The new family is set on the body prefab's existing primary slot, and only if that
             // slot exists.
-            if (bSkills && bSkills.primary) bSkills.primary._skillFamily = primaryFamily;
+            if (skillLocator && skillLocator.primary) skillLocator.primary._skillFamily = primaryFamily;
 
             BigBarnacleMaster = PrefabAPI.InstantiateClone(masterSrc, "VeldaLixBroodBarnacleMaster");
             // Without this the cloned master would still spawn the original, unscaled barnacle

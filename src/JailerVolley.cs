@@ -56,20 +56,20 @@ namespace VeldaLix
             }
 
             // the bolt dies on whatever it hits and fires no children of its own
-            var falloff = Lance.GetComponent<ProjectileImpactExplosion>();
-            if (falloff)
+            var explosion = Lance.GetComponent<ProjectileImpactExplosion>();
+            if (explosion)
             {
                 // With fireChildren off and no child prefab, contact only runs the 2-unit blast
                 // and destroys the bolt. With timerAfterImpact off, no fuse starts after contact.
                 // The 6-second lifetime matches ProjectileSimple, so a lance that never hits
                 // expires at the same moment either way.
-                falloff.destroyOnEnemy = true;
-                falloff.destroyOnWorld = true;
-                falloff.fireChildren = false;
-                falloff.childrenProjectilePrefab = null;
-                falloff.blastRadius = 2f;
-                falloff.lifetime = 6f;
-                falloff.timerAfterImpact = false;
+                explosion.destroyOnEnemy = true;
+                explosion.destroyOnWorld = true;
+                explosion.fireChildren = false;
+                explosion.childrenProjectilePrefab = null;
+                explosion.blastRadius = 2f;
+                explosion.lifetime = 6f;
+                explosion.timerAfterImpact = false;
             }
 
             var homing = Lance.AddComponent<SeekerHoming>();

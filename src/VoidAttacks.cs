@@ -72,8 +72,8 @@ internal static class JailerAttack {
     /// charge runs; true only while that machine's current state is a ChargeBroodOrb.
     /// </summary>
     public static bool SingularityCharging(GameObject body) => body && EntityStateMachine
-        .FindByCustomName(body, "Weapon") is { } stock
-        && stock.state is ChargeBroodOrb;
+        .FindByCustomName(body, "Weapon") is { } weapon
+        && weapon.state is ChargeBroodOrb;
 
     /// <summary>Reads the Jailer's own animation and muzzle details off its state classes, so the timing
     /// matches the asset instead of guessing it. Left at the defaults if the game's data is missing.</summary>
@@ -286,10 +286,10 @@ public class FireVoidBlast : JailerPrimaryState {
         if (!isAuthority) return;
         Ray aimRay = GetAimRay();
         // Fired from the visible muzzle rather than the hidden aim origin, which sits up and behind.
-        Transform modelTransform = FindModelChild(muzzle);
-        Vector3 fireOrigin = modelTransform ? modelTransform.position : aimRay.origin;
+        Transform muzzleTransform = FindModelChild(muzzle);
+        Vector3 fireOrigin = muzzleTransform ? muzzleTransform.position : aimRay.origin;
         Vector3 direction = aimRay.direction;
-        if (modelTransform) {
+        if (muzzleTransform) {
             Vector3 toTarget = JailerAim.GetAimPoint(aimRay, gameObject) - fireOrigin;
             // An aim point within half a metre of the muzzle (squared distance 0.25) keeps the aim
             // ray's direction, so a zero or tiny offset is never normalized.
@@ -452,8 +452,8 @@ public class FireVoidStream : JailerPrimaryState {
         if (!isAuthority) return;
         // FromMuzzle supplies the start point and direction from the cached muzzle; spread is
         // applied after.
-        JailerAim.FromMuzzle(this, cachedMuzzle, out Vector3 fireOrigin, out Vector3 high);
-        Vector3 direction = Util.ApplySpread(high, 0f, JailerPlugin.StreamSpread.Value, 1f, 1f);
+        JailerAim.FromMuzzle(this, cachedMuzzle, out Vector3 fireOrigin, out Vector3 aimDirection);
+        Vector3 direction = Util.ApplySpread(aimDirection, 0f, JailerPlugin.StreamSpread.Value, 1f, 1f);
 
         DamageTypeCombo damageTypeCombo = DamageType.Nullify;
         damageTypeCombo.damageSource = DamageSource.Primary;
