@@ -44,33 +44,33 @@ namespace VeldaLix
                 Util.PlaySound(JailerAttack.FireSound, gameObject);
 
             // The effects are sized by how long you held.
-            float idle = Mathf.Lerp(1f, 2.5f, charge);
+            float power = Mathf.Lerp(1f, 2.5f, charge);
 
             Transform firingMuzzle = FindModelChild(Muzzle);
             // Without the claw muzzle, the effects fall back to the body's core.
             Vector3 origin = firingMuzzle ? firingMuzzle.position : characterBody.corePosition;
 
-            // idle runs from 1 to 2.5 with charge: at 0.5 it is 1.75, making the muzzle flash 7,
+            // power runs from 1 to 2.5 with charge: at 0.5 it is 1.75, making the muzzle flash 7,
             // the other flash 10.5, the shake amplitude 5.25 and the airborne push 2625.
             if (FloodDetails.MuzzleFlash)
                 EffectManager.SpawnEffect(FloodDetails.MuzzleFlash, new EffectData
                 {
                     origin = origin,
                     rotation = Util.QuaternionSafeLookRotation(GetAimRay().direction),
-                    scale = 4f * idle,
+                    scale = 4f * power,
                 }, false);
             if (JailerSkillsExtra.StrideFlash)
                 EffectManager.SpawnEffect(JailerSkillsExtra.StrideFlash,
-                    new EffectData { origin = origin, scale = 6f * idle }, false);
+                    new EffectData { origin = origin, scale = 6f * power }, false);
             ShakeEmitter.CreateSimpleShakeEmitter(
                 origin,
-                new Wave { amplitude = 3f * idle, frequency = 20f },
-                0.3f, 30f * idle, true);
+                new Wave { amplitude = 3f * power, frequency = 20f },
+                0.3f, 30f * power, true);
 
             // The kick — recoil, and a push against the aim while airborne.
-            AddRecoil(-6f * idle, -8f * idle, -1.5f, 1.5f);
+            AddRecoil(-6f * power, -8f * power, -1.5f, 1.5f);
             if (characterMotor && !isGrounded)
-                characterMotor.ApplyForce(-GetAimRay().direction * (1500f * idle), true, false);
+                characterMotor.ApplyForce(-GetAimRay().direction * (1500f * power), true, false);
 
             // Only the authority launches the projectile; other copies stop after the effects.
             if (!isAuthority) return;
@@ -79,47 +79,46 @@ namespace VeldaLix
             int tier = Singularity.TierIndex(charge);
             // Speed goes from the max-speed config toward the min-speed config as charge rises, so
             // a full orb flies at the min-speed value.
-            float marbleSpeed = Singularity.Lerp(JailerPlugin.SpecialMaxSpeed, JailerPlugin.SpecialMinSpeed, charge);
+            float orbSpeed = Singularity.Lerp(JailerPlugin.SpecialMaxSpeed, JailerPlugin.SpecialMinSpeed, charge);
             // Turns the fraction back into charge seconds so Lifted matches the held orb: with min
             // 1 and max 3, a charge of 0.5 gives 2.
-            float marbleCharge = Mathf.Lerp(JailerPlugin.SpecialMinCharge.Value, JailerPlugin.SpecialMaxCharge.Value, charge);
+            float orbCharge = Mathf.Lerp(JailerPlugin.SpecialMinCharge.Value, JailerPlugin.SpecialMaxCharge.Value, charge);
 
             // Fired from where the held orb sat: in front of the claw along the lifted aim.
-            Vector3 muzzlePosition = firingMuzzle
+            Vector3 orbOrigin = firingMuzzle
                 ? firingMuzzle.position
                 : GetAimRay().origin;              // nothing to aim at: from the eyes
-            Vector3 marbleOrigin = muzzlePosition;
             if (firingMuzzle)
             {
                 // The same standoff formula as the held orb, at the size this charge reached.
                 float orbScale = Singularity.Lerp(JailerPlugin.SpecialMinSize, JailerPlugin.SpecialMaxSize, charge);
                 float standoff = JailerPlugin.SpecialHeldOrbDistance.Value
                     * Mathf.Max(1f, orbScale / Mathf.Max(0.1f, JailerPlugin.SpecialMinSize.Value));
-                marbleOrigin = firingMuzzle.position + Singularity.Lifted(GetAimRay().direction, marbleCharge) * standoff;
+                orbOrigin = firingMuzzle.position + Singularity.Lifted(GetAimRay().direction, orbCharge) * standoff;
             }
 
             // The arc toward the aim for the tier's gravity, then lifted like the held orb.
-            Vector3 aim = JailerAim.ArcFrom(this, marbleOrigin, marbleSpeed, Singularity.TierGravity[tier], false);
-            aim = Singularity.Lifted(aim, marbleCharge);
+            Vector3 aim = JailerAim.ArcFrom(this, orbOrigin, orbSpeed, Singularity.TierGravity[tier], false);
+            aim = Singularity.Lifted(aim, orbCharge);
 
             // Counted as the special skill's damage.
-            DamageTypeCombo singularity = DamageType.Generic;
+            DamageTypeCombo damageType = DamageType.Generic;
             // Tagged with the special skill's damage source.
-            singularity.damageSource = DamageSource.Special;
+            damageType.damageSource = DamageSource.Special;
             // Damage is the damage stat times the interpolated percent over 100; the speed
-            // override makes the projectile fly at marbleSpeed.
+            // override makes the projectile fly at orbSpeed.
             ProjectileManager.instance.FireProjectile(new FireProjectileInfo
             {
                 projectilePrefab = Singularity.Tiers[tier],
-                position = marbleOrigin,
+                position = orbOrigin,
                 rotation = Util.QuaternionSafeLookRotation(aim),
                 owner = gameObject,
                 damage = damageStat * Singularity.Lerp(JailerPlugin.SpecialMinDamage, JailerPlugin.SpecialMaxDamage, charge) / 100f,
-                force = 2000f * idle,
+                force = 2000f * power,
                 crit = RollCrit(),
-                damageTypeOverride = singularity,
+                damageTypeOverride = damageType,
                 useSpeedOverride = true,
-                _speedOverride = marbleSpeed,
+                _speedOverride = orbSpeed,
             });
         }
 

@@ -195,7 +195,7 @@ namespace VeldaLix
             // because only Body is looked up from it.
             var machines = Body.GetComponents<EntityStateMachine>();
 
-            var body = System.Linq.Enumerable.FirstOrDefault(machines, m => m.customName == "Body");
+            var body = machines.FirstOrDefault(m => m.customName == "Body");
             if (body)
             {
                 // GenericCharacterMain as the main state lets player input drive movement; the
@@ -211,7 +211,7 @@ namespace VeldaLix
 
             // A Weapon machine is added only if the clone has none, so running this on a body that
             // already has one changes nothing.
-            if (!System.Linq.Enumerable.Any(machines, m => m.customName == "Weapon"))
+            if (!machines.Any(m => m.customName == "Weapon"))
             {
                 var weapon = Body.AddComponent<EntityStateMachine>();
                 weapon.customName = "Weapon";
@@ -223,7 +223,7 @@ namespace VeldaLix
                 {
                     // Append and ToArray build a new array with the Weapon machine at the end, so
                     // its states are synced with the others over the network.
-                    network.stateMachines = System.Linq.Enumerable.Append(network.stateMachines, weapon).ToArray();
+                    network.stateMachines = network.stateMachines.Append(weapon).ToArray();
                 }
 
                 JailerPlugin.Log.LogDebug("Added a 'Weapon' state machine.");
@@ -283,12 +283,12 @@ namespace VeldaLix
 
             // The copy is parented with local values kept, pushed back by LobbyOffset and scaled,
             // e.g. LobbyScale 0.5 halves it.
-            var model2 = PrefabAPI.InstantiateClone(model.gameObject, "VeldaLixDisplayModel", false);
-            model2.transform.SetParent(Display.transform, false);
-            model2.transform.localPosition = new Vector3(0f, 0f, -JailerPlugin.LobbyOffset.Value);
-            model2.transform.localScale *= JailerPlugin.LobbyScale.Value;
+            var displayModel = PrefabAPI.InstantiateClone(model.gameObject, "VeldaLixDisplayModel", false);
+            displayModel.transform.SetParent(Display.transform, false);
+            displayModel.transform.localPosition = new Vector3(0f, 0f, -JailerPlugin.LobbyOffset.Value);
+            displayModel.transform.localScale *= JailerPlugin.LobbyScale.Value;
             // Stops the lobby model from turning toward the cursor.
-            model2.AddComponent<LookStraightAhead>();
+            displayModel.AddComponent<LookStraightAhead>();
 
             Survivor = ScriptableObject.CreateInstance<SurvivorDef>();
             Survivor.cachedName = "VeldaLix";

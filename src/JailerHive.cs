@@ -134,9 +134,8 @@ namespace VeldaLix {
             HiveOrb.AddComponent<HiveEmitter>();
             ContentAddition.AddProjectile(HiveOrb);
 
-            bool stateAdded;
             // The entity state has to be registered before the skill refers to its type.
-            ContentAddition.AddEntityState<FireVoidHive>(out stateAdded);
+            ContentAddition.AddEntityState<FireVoidHive>(out _);
             HiveDef = JailerSkillsExtra.MakeSkill("VeldaLixEntropicHive", "SECONDARY_ALT", typeof(FireVoidHive),
                 "Weapon", JailerPlugin.HiveCooldown.Value,
                 JailerSkillsExtra.IconOf(GameAssetPathsBetter.RoR2_DLC1_VoidSurvivor.CrushHealth_asset));
@@ -465,8 +464,8 @@ namespace VeldaLix {
             // Each seeker spawns along its direction at half a unit plus half the orb size from
             // the orb's center: at size 3 that is 2 units out. It inherits the orb's crit roll,
             // damage type and proc chain.
-            float value = 0.5f + JailerPlugin.HiveSize.Value * 0.5f;
-            JailerHive.FireSeeker(transform.position + direction * value, direction, owner, seekerDamage, damage.crit, damage.damageType, controller.procChainMask);
+            float spawnDistance = 0.5f + JailerPlugin.HiveSize.Value * 0.5f;
+            JailerHive.FireSeeker(transform.position + direction * spawnDistance, direction, owner, seekerDamage, damage.crit, damage.damageType, controller.procChainMask);
         }
     }
 }
