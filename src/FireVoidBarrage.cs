@@ -47,7 +47,7 @@ namespace VeldaLix
             // fireTime = 0.12.
             skipped = chained ? Mathf.Max(0f, release - ChainLeadIn / attackSpeedStat) : 0f;
             // The extra 1 s keeps the character facing the aim until the state ends.
-            base.StartAimMode(windup + animLength + 1f);
+            StartAimMode(windup + animLength + 1f);
             // Chained rounds skip the windup animation and the charge sound.
             if (chained) { return; }
             if (windup > 0f && !string.IsNullOrEmpty(JailerAttack.ChargeLayer))
@@ -143,7 +143,7 @@ namespace VeldaLix
             direction = JailerAim.ArcFromMuzzle(this, Muzzle, JailerPlugin.SecondarySpeed.Value, JailerPlugin.SecondaryGravity.Value, out firingPosition);
             // Adds a random deviation of up to SecondarySpread degrees.
             direction = Util.ApplySpread(direction, 0f, JailerPlugin.SecondarySpread.Value, 1f, 1f, 0f, 0f);
-            DamageTypeCombo damageType = (DamageTypeCombo)DamageType.Nullify;
+            DamageTypeCombo damageType = DamageType.Nullify;
             damageType.damageSource = DamageSource.Secondary;
             ProjectileManager.instance.FireProjectile(new FireProjectileInfo()
             {

@@ -46,16 +46,16 @@ namespace VeldaLix
             recovery = Mathf.Max(0.3f, JailerPlugin.SecondaryRecovery.Value) / attackSpeedStat;
 
             // Keeps aim mode for the whole state plus one extra second.
-            base.StartAimMode(windup + release + recovery + 1f);
+            StartAimMode(windup + release + recovery + 1f);
 
             if (windup > 0f && !string.IsNullOrEmpty(JailerAttack.ChargeLayer))
             {
-                base.PlayAnimation(JailerAttack.ChargeLayer, JailerAttack.ChargeState,
+                PlayAnimation(JailerAttack.ChargeLayer, JailerAttack.ChargeState,
                     JailerAttack.ChargeRate, windup);
             }
             if (!string.IsNullOrEmpty(JailerAttack.ChargeSound))
             {
-                Util.PlaySound(JailerAttack.ChargeSound, base.gameObject);
+                Util.PlaySound(JailerAttack.ChargeSound, gameObject);
             }
         }
 
@@ -64,13 +64,13 @@ namespace VeldaLix
             base.FixedUpdate();
 
             // With no windup, the animation starts on the very first tick.
-            if (!animStarted && base.fixedAge >= windup)
+            if (!animStarted && fixedAge >= windup)
             {
                 animStarted = true;
                 if (!string.IsNullOrEmpty(JailerAttack.FireLayer))
                 {
                     // Layered, so it does not stomp the run or idle it was played over.
-                    base.PlayAnimation(JailerAttack.FireLayer, JailerAttack.FireState,
+                    PlayAnimation(JailerAttack.FireLayer, JailerAttack.FireState,
                         JailerAttack.FireRate,
                         JailerPlugin.SecondaryArmAnimation.Value / attackSpeedStat, 0f);
                 }
@@ -78,21 +78,21 @@ namespace VeldaLix
 
             // Runs on every instance, not just the authority, so each one plays its own sound,
             // flash and recoil; fired keeps it to once.
-            if (animStarted && !fired && base.fixedAge >= windup + release)
+            if (animStarted && !fired && fixedAge >= windup + release)
             {
                 Fire();
             }
 
-            if (!base.isAuthority)
+            if (!isAuthority)
             {
                 return;
             }
 
-            GenericSkill skill = base.skillLocator ? base.skillLocator.secondary : null;
+            GenericSkill skill = skillLocator ? skillLocator.secondary : null;
 
             // Pressing again after the follow-up delay chains another orb, as long as there is stock.
-            if (fired && base.fixedAge >= windup + release + JailerPlugin.SecondaryFollowUpDelay.Value / attackSpeedStat
-                && base.inputBank && base.inputBank.skill2.down
+            if (fired && fixedAge >= windup + release + JailerPlugin.SecondaryFollowUpDelay.Value / attackSpeedStat
+                && inputBank && inputBank.skill2.down
                 && skill && skill.stock > 0)
             {
                 skill.DeductStock(1);
@@ -100,7 +100,7 @@ namespace VeldaLix
                 return;
             }
 
-            if (fired && base.fixedAge >= windup + release + recovery)
+            if (fired && fixedAge >= windup + release + recovery)
             {
                 outer.SetNextStateToMain();
             }
@@ -125,16 +125,16 @@ namespace VeldaLix
 
             if (!string.IsNullOrEmpty(JailerAttack.FireSound))
             {
-                Util.PlaySound(JailerAttack.FireSound, base.gameObject);
+                Util.PlaySound(JailerAttack.FireSound, gameObject);
             }
             if (JailerAttack.MuzzleFlash)
             {
-                EffectManager.SimpleMuzzleFlash(JailerAttack.MuzzleFlash, base.gameObject, Muzzle, false);
+                EffectManager.SimpleMuzzleFlash(JailerAttack.MuzzleFlash, gameObject, Muzzle, false);
             }
 
-            base.AddRecoil(-1.5f, -2f, -0.5f, 0.5f);
+            AddRecoil(-1.5f, -2f, -0.5f, 0.5f);
 
-            if (!base.isAuthority)
+            if (!isAuthority)
             {
                 return;
             }
@@ -153,7 +153,7 @@ namespace VeldaLix
                 projectilePrefab = JailerHive.HiveOrb,
                 position = position,
                 rotation = Util.QuaternionSafeLookRotation(direction),
-                owner = base.gameObject,
+                owner = gameObject,
                 damage = damageStat * JailerPlugin.HiveDamage.Value / 100f,
                 force = 300f,
                 crit = RollCrit(),

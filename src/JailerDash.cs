@@ -28,8 +28,7 @@ namespace VeldaLix
         public static void Create()
         {
             // Blocks until the effect has loaded; BeginDash skips the trail if this stays null.
-            var async = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_DLC1_VoidSurvivor.VoidBlinkVfx_prefab);
-            Trail = async.WaitForCompletion();
+            Trail = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_DLC1_VoidSurvivor.VoidBlinkVfx_prefab).WaitForCompletion();
 
             // The state type must be registered with the game before a skill can run it.
             ContentAddition.AddEntityState<VoidDash>(out _);

@@ -232,7 +232,7 @@ namespace VeldaLix
         public void Awake()
         {
             // Set before anything else so that the binding and setup steps below can already log.
-            Log = base.Logger;
+            Log = Logger;
 
             // Binds stats, camera and Void Blast. Both binding methods must finish before the
             // setup calls that follow.

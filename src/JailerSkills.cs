@@ -60,8 +60,6 @@ internal static class JailerSkills {
         // a charge starts.
         ChargeEffect = Load<GameObject>(RoR2BepInExPack.GameAssetPathsBetter.RoR2_DLC1_VoidJailer.VoidJailerChargeFire_prefab);
 
-        // Receives the success flag from each AddEntityState call, which is never checked.
-        bool _;
         ContentAddition.AddEntityState<ChargeVoidBlast>(out _);
         ContentAddition.AddEntityState<FireVoidBlast>(out _);
 

@@ -124,7 +124,7 @@ namespace VeldaLix
 
             // Dig into the surface by a fraction of its size, when the surface is world.
             bool onWorld = impactInfo.collider &&
-                           (1 << impactInfo.collider.gameObject.layer & (int)LayerIndex.world.mask) != 0;
+                           (1 << impactInfo.collider.gameObject.layer & LayerIndex.world.mask) != 0;
             // Taken before the sink, so the blast, pulses, splatter and shakes centre on the
             // contact point rather than the buried position.
             Vector3 position = transform.position;
