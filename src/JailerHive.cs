@@ -24,13 +24,13 @@ namespace VeldaLix {
         /// Shared prefabs stay null until Create runs; the effect fields stay null if their source
         /// asset is missing or has no EffectComponent, and every user checks for that.
         /// </summary>
-        public static UnityEngine.GameObject HiveOrb;
-        public static UnityEngine.GameObject Seeker;
-        public static UnityEngine.GameObject PulseEffect;
-        public static UnityEngine.GameObject EntrenchEffect;
-        public static UnityEngine.GameObject PulseBurstEffect;
-        public static UnityEngine.GameObject PreExplosionEffect;
-        public static UnityEngine.GameObject FinaleEffect;
+        public static GameObject HiveOrb;
+        public static GameObject Seeker;
+        public static GameObject PulseEffect;
+        public static GameObject EntrenchEffect;
+        public static GameObject PulseBurstEffect;
+        public static GameObject PreExplosionEffect;
+        public static GameObject FinaleEffect;
         public static RoR2.Skills.SkillDef HiveDef;
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace VeldaLix {
         // Build all the game objects this patch uses.
         public static void Create() {
             // Seeker: the small void blaster bolt with its vanilla homing replaced.
-            Seeker = PrefabAPI.InstantiateClone(Load<UnityEngine.GameObject>(GameAssetPathsBetter.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterSmallProjectile_prefab), "VeldaLixSeeker", true);
+            Seeker = PrefabAPI.InstantiateClone(Load<GameObject>(GameAssetPathsBetter.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterSmallProjectile_prefab), "VeldaLixSeeker", true);
             // The seeker is based on a lobbed bolt; with gravity at zero it flies straight, which
             // is what SeekerHoming's speed-preserving steering expects.
             JailerSkills.SetGravity(Seeker, 0f);
@@ -77,10 +77,10 @@ namespace VeldaLix {
 
             // Pulse flash of the Hive: the small blaster explosion with the jailer's shot sound and a
             // little screen shake.
-            PulseEffect = MakeSoundEffect(Load<UnityEngine.GameObject>(GameAssetPathsBetter.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterExplosionSmall_prefab),
+            PulseEffect = MakeSoundEffect(Load<GameObject>(GameAssetPathsBetter.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterExplosionSmall_prefab),
                 "VeldaLixHivePulse", "Play_voidJailer_m1_shoot");
             // The same small explosion with the devastator's charge-up sound.
-            EntrenchEffect = MakeSoundEffect(Load<UnityEngine.GameObject>(GameAssetPathsBetter.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterExplosionSmall_prefab),
+            EntrenchEffect = MakeSoundEffect(Load<GameObject>(GameAssetPathsBetter.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterExplosionSmall_prefab),
                 "VeldaLixEntrench", "Play_voidDevastator_m2_chargeUp");
             // The shake starts when the effect spawns, with amplitude decaying over 0.2 seconds,
             // and reaches players within 30 units.
@@ -110,7 +110,7 @@ namespace VeldaLix {
                 ?? UsableEffect(GameAssetPathsBetter.RoR2_DLC1_VoidMegaCrab.VoidMegaCrabDeathBombExplosion_prefab);
 
             // The Hive orb itself: the big blaster bolt without gravity, resized and slowed.
-            HiveOrb = PrefabAPI.InstantiateClone(Load<UnityEngine.GameObject>(GameAssetPathsBetter.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterBigProjectile_prefab), "VeldaLixHiveOrb", true);
+            HiveOrb = PrefabAPI.InstantiateClone(Load<GameObject>(GameAssetPathsBetter.RoR2_DLC1_VoidSurvivor.VoidSurvivorMegaBlasterBigProjectile_prefab), "VeldaLixHiveOrb", true);
             JailerSkills.SetGravity(HiveOrb, 0f);
             JailerSkillsExtra.EnlargeFloodOrb(HiveOrb, JailerPlugin.HiveSize.Value, null);
             var hiveMotion = HiveOrb.GetComponent<ProjectileSimple>();
@@ -149,8 +149,8 @@ namespace VeldaLix {
 
         // An addressable asset usable as an effect (has an EffectComponent), or null; the result is
         // logged either way.
-        private static UnityEngine.GameObject UsableEffect(string path) {
-            var asset = Load<UnityEngine.GameObject>(path);
+        private static GameObject UsableEffect(string path) {
+            var asset = Load<GameObject>(path);
             // The asset counts as usable only if it loaded and carries an EffectComponent, which
             // EffectManager needs in order to spawn it.
             bool ok = asset && asset.GetComponent<EffectComponent>();
@@ -159,7 +159,7 @@ namespace VeldaLix {
         }
 
         // Clone an effect prefab with a (possibly different) sound and register it.
-        private static UnityEngine.GameObject MakeSoundEffect(UnityEngine.GameObject source, string name, string sound) {
+        private static GameObject MakeSoundEffect(GameObject source, string name, string sound) {
             // A missing source gives a null result, which Pulse quietly skips.
             if (!source) {
                 return null;
@@ -182,7 +182,7 @@ namespace VeldaLix {
         }
 
         // A pulse flash at a point: visual only, scaled by the given factor.
-        public static void Pulse(UnityEngine.GameObject effect, Vector3 position, float scale) {
+        public static void Pulse(GameObject effect, Vector3 position, float scale) {
             if (!effect) {
                 return;
             }
@@ -192,7 +192,7 @@ namespace VeldaLix {
         }
 
         // One Seeker from the given position along the given direction: server only.
-        public static void FireSeeker(Vector3 position, Vector3 direction, UnityEngine.GameObject owner,
+        public static void FireSeeker(Vector3 position, Vector3 direction, GameObject owner,
                 float damage, bool crit, DamageTypeCombo damageType, ProcChainMask procChainMask) {
             // Projectiles are spawned only by the server; on clients, and before Create has built
             // the seeker, this does nothing.
@@ -216,7 +216,7 @@ namespace VeldaLix {
         }
 
         // A Seeker counted as a special-skill hit, with damage from the owner's body.
-        public static void SpecialSeeker(Vector3 position, Vector3 direction, UnityEngine.GameObject owner,
+        public static void SpecialSeeker(Vector3 position, Vector3 direction, GameObject owner,
                 bool crit, ProcChainMask procChainMask) {
             // With no owner body there is no damage stat to scale from, so no seeker is fired.
             var body = owner ? owner.GetComponent<CharacterBody>() : null;
@@ -234,7 +234,7 @@ namespace VeldaLix {
         }
 
         // One barrage shell counted as a special-skill hit, launched steeply upward along the given yaw.
-        public static void SpecialArtillery(Vector3 position, float yaw, UnityEngine.GameObject owner, bool crit) {
+        public static void SpecialArtillery(Vector3 position, float yaw, GameObject owner, bool crit) {
             var body = owner ? owner.GetComponent<CharacterBody>() : null;
             // The check needs an active server, a body for damage and a built barrage prefab; if
             // any is missing, nothing is fired.
