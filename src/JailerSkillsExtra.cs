@@ -207,9 +207,9 @@ namespace VeldaLix
                 // The charge time this tier stands for, spread evenly from the minimum to the
                 // maximum charge.
                 float charge = Mathf.Lerp(JailerPlugin.SpecialMinCharge.Value, JailerPlugin.SpecialMaxCharge.Value, t);
-                HatchBarnacleOnImpact marker = projectile.AddComponent<HatchBarnacleOnImpact>();
+                HatchBarnacleOnImpact impact = projectile.AddComponent<HatchBarnacleOnImpact>();
                 // For example, a 2 s charge at 3 seekers per second gives 6 seekers.
-                marker.seekers = Mathf.RoundToInt(charge * JailerPlugin.SplatterSeekersPerSecond.Value); // seekers = charge seconds × rate
+                impact.seekers = Mathf.RoundToInt(charge * JailerPlugin.SplatterSeekersPerSecond.Value); // seekers = charge seconds × rate
                 // The charge gap between neighbouring tiers.
                 float step = (JailerPlugin.SpecialMaxCharge.Value - JailerPlugin.SpecialMinCharge.Value) / Mathf.Max(1, count - 1);
                 // Artillery grading stops one tier short of the entrench threshold, so the last
@@ -221,10 +221,10 @@ namespace VeldaLix
                 // values of 0, 0.5, 1, 1 and 1. If entrenchAt isn't above the minimum charge,
                 // every tier gets 1.
                 float gradeSpan = entrenchAt > JailerPlugin.SpecialMinCharge.Value ? Mathf.Clamp01((charge - JailerPlugin.SpecialMinCharge.Value) / (entrenchAt - JailerPlugin.SpecialMinCharge.Value)) : 1f;
-                marker.artillery = Mathf.RoundToInt(Mathf.Lerp(JailerPlugin.SplatterArtilleryMin.Value, JailerPlugin.SplatterArtilleryMax.Value, gradeSpan));
-                marker.radius = radius;
+                impact.artillery = Mathf.RoundToInt(Mathf.Lerp(JailerPlugin.SplatterArtilleryMin.Value, JailerPlugin.SplatterArtilleryMax.Value, gradeSpan));
+                impact.radius = radius;
                 // The splatter scales from ×1 on the smallest tier to ×3 on the largest.
-                marker.splatterSize = JailerPlugin.SpecialSplatterSize.Value * Mathf.Lerp(1f, 3f, t); // small orbs leave a small splatter, big ones a bigger one
+                impact.splatterSize = JailerPlugin.SpecialSplatterSize.Value * Mathf.Lerp(1f, 3f, t); // small orbs leave a small splatter, big ones a bigger one
                 // The 0.001 tolerance lets a tier whose interpolated charge lands just under the
                 // threshold still entrench. A threshold of 0 or less turns entrenching off, and so
                 // does a missing impact explosion.
